@@ -299,7 +299,7 @@ namespace eDownloadManager
                         if (match.Success)
                         {
                           m_sDescription = attribute.Value;
-                          m_cultureInfoDescription = new CultureInfo(attribute.Value);
+                          m_cultureInfoDescription = new CultureInfo(attribute.Name);
                           break;
                         }
                       }
@@ -415,7 +415,7 @@ namespace eDownloadManager
         m_sName = Path.GetFileNameWithoutExtension(sXmlFile);
 
       // If any version filter entry exists, it must match the version
-      if (!(m_sVersionFilter).Contains(m_sVersion))
+      if (m_sVersionFilter.Count > 0 && !(m_sVersionFilter).Contains(m_sVersion))
       {
         // when Patch: compare version
         bool bVersionMatch = false;
@@ -532,7 +532,7 @@ namespace eDownloadManager
 
       FileInfo fileInfo = new FileInfo(m_sTargetFile);
 
-      if (m_iActions == DownloadItemActions.DOWNLOAD)
+      if (m_iParentActions == DownloadItemActions.DOWNLOAD)
       {
         // StatusInfo for download
         if (IsDownloaded)
@@ -585,7 +585,7 @@ namespace eDownloadManager
         }                    
 
         // if a local source fails, use target path as source instead
-        if ((m_iActions == DownloadItemActions.INSTALL) && (new Uri(m_sFullPath)).Scheme.Equals("file") && (!File.Exists(m_sTargetFile)) && (File.Exists(m_sFullPath)))
+        if ((m_iParentActions == DownloadItemActions.INSTALL) && (new Uri(m_sFullPath)).Scheme.Equals("file") && (!File.Exists(m_sTargetFile)) && (File.Exists(m_sFullPath)))
           m_sTargetPath = m_sFullPath;
       }
 
@@ -1417,6 +1417,7 @@ namespace eDownloadManager
       Target.m_sInternalId = m_sInternalId;
       Target.m_bLanguagePackage = m_bLanguagePackage;
       Target.m_bVersionEGAsInstalled = m_bVersionEGAsInstalled;
+      Target.m_slCheck4Running = m_slCheck4Running;
     }
 
     /// <summary>

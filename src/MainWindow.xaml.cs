@@ -1691,6 +1691,7 @@ namespace eDownloadManager
 			NoDownloadRadioButton.IsChecked = false;
 			InstallFolderTextBox.IsEnabled = false;	
 		
+			Properties.Settings.Default.DownloadFolder = s_DownloadFolder;
 			m_lLog.WriteLogging(String.Format("Download target: {0}", s_DownloadFolder), Logging.MessageType.Message, Logging.MessageLevel.Important);
 		}
 
