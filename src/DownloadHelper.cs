@@ -95,7 +95,7 @@ namespace eDownloadManager
         }
 
         /// <summary>
-        /// true after a failed request, download or installation
+        /// true after a failed request, download or installation of the last run
         /// </summary>
         public bool Errors
         {
@@ -276,6 +276,7 @@ namespace eDownloadManager
                     dItem.TargetFile = Path.Combine(GetDownloadFolder(), Path.GetFileName(dItem.TargetFile));
 
             List<DownloadItem> items = new List<DownloadItem>(ItemsToDownload.Values);
+            m_bErrors = false;
 
             for (int i = 0; i < items.Count; i++)
             {
@@ -318,7 +319,11 @@ namespace eDownloadManager
             }
 
             if (diaAction == DownloadItemActions.DOWNLOAD_INSTALL)
+            {
+                bool bDownloadErrors = m_bErrors;
                 InstallItems();
+                m_bErrors |= bDownloadErrors;
+            }
         }
 
         /// <summary>
@@ -326,6 +331,8 @@ namespace eDownloadManager
         /// </summary>
         public void InstallItems()
         {
+            m_bErrors = false;
+
             foreach (DownloadItem dItem in new List<DownloadItem>(ItemsToInstall.Values))
             {
                 Dictionary<string, object> dictChanges = new Dictionary<string, object>();
