@@ -272,8 +272,11 @@ namespace eDownloadManager
         {
             // 'Download to folder' writes into the folder chosen last
             if (diaAction == DownloadItemActions.DOWNLOAD)
+            {
+                string sDownloadFolder = GetDownloadFolder();
                 foreach (DownloadItem dItem in SelectedItems)
-                    dItem.TargetFile = Path.Combine(GetDownloadFolder(), Path.GetFileName(dItem.TargetFile));
+                    dItem.TargetFile = Path.Combine(sDownloadFolder, Path.GetFileName(dItem.TargetFile));
+            }
 
             List<DownloadItem> items = new List<DownloadItem>(ItemsToDownload.Values);
             m_bErrors = false;
