@@ -139,11 +139,11 @@ namespace eDownloadManager
         #region public
 
         /// <summary>
-        /// the item of that product code
+        /// the item of that id
         /// </summary>
-        public DownloadItem Item(string sProductCode)
+        public DownloadItem Item(string sId)
         {
-            return m_Items.Find(d => d.ProductCode == sProductCode);
+            return m_Items.Find(d => d.Id == sId);
         }
 
         /// <summary>
