@@ -495,9 +495,9 @@ namespace eDownloadManager
         private void Download(DownloadItem dItem, int iItemsLeft, int iItemCount)
         {
             Uri uriSource = dItem.URI;
+            Directory.CreateDirectory(Path.GetDirectoryName(dItem.TargetFile));
             WebResponse response = uriSource.IsFile ? null : CreateRequest(uriSource, "GET", m_Proxy).GetResponse();
 
-            Directory.CreateDirectory(Path.GetDirectoryName(dItem.TargetFile));
             using (response)
             using (Stream source = response == null ? File.OpenRead(uriSource.LocalPath) : response.GetResponseStream())
             using (FileStream target = File.Create(dItem.TargetFile))

@@ -152,7 +152,9 @@ namespace eDownloadManager
         {
           if (node.Attributes["Name"] != null)
           {
-            m_dictElements.Add(node.Attributes["Name"].Value, node.InnerText);
+            // store only the first appearance
+            if (!m_dictElements.ContainsKey(node.Attributes["Name"].Value))
+              m_dictElements.Add(node.Attributes["Name"].Value, node.InnerText);
 
             switch (node.Attributes["Name"].Value)
             {
@@ -605,7 +607,7 @@ namespace eDownloadManager
 
       m_sCompanyName = CompanyName;
       m_saVersion = m_sVersion.Split(".".ToCharArray());
-      m_sMainVersion = string.Format("{0}.{1}.{2}", m_saVersion[0], m_saVersion[1], m_saVersion[2]);
+      m_sMainVersion = string.Join(".", m_saVersion, 0, Math.Min(3, m_saVersion.Length));
 
       if (Settings.Default.DebugLevel >= 7)
         m_lLog.WriteLogging(string.Format("package path: \"{0}\"", m_sFullPath), Logging.MessageType.Message, Logging.MessageLevel.Normal);
@@ -857,7 +859,7 @@ namespace eDownloadManager
         if (m_saVersion.Length == 0)
           m_saVersion = m_sVersion.Split(".".ToCharArray());
         if (m_sMainVersion.Equals(string.Empty))
-          m_sMainVersion = string.Format("{0}.{1}.{2}", m_saVersion[0], m_saVersion[1], m_saVersion[2]);
+          m_sMainVersion = string.Join(".", m_saVersion, 0, Math.Min(3, m_saVersion.Length));
 
         if (IsLicenseClient)
         {
@@ -885,8 +887,10 @@ namespace eDownloadManager
         string chkDownloaded = string.Empty;
         if (fileInfo.Exists)
         {
-          if (fileInfo.Length.Equals(m_lSize) && !m_sCheckSum.Equals(string.Empty))
+          if (fileInfo.Length.Equals(m_lSize))
           {
+            if (m_sCheckSum.Equals(string.Empty))
+              return true;
             chkDownloaded = DownloadHelper.MD5(m_sTargetFile);
             if (chkDownloaded.Equals(m_sCheckSum))
               return true;
@@ -1453,8 +1457,8 @@ namespace eDownloadManager
 
       if (!argument.Equals(string.Empty))
       {
-        Process p = Process.Start("MsiExec.exe", argument);
-        p.WaitForExit();
+        using (Process p = Process.Start("MsiExec.exe", argument))
+          p.WaitForExit();
       }
     }
 
@@ -1493,7 +1497,7 @@ namespace eDownloadManager
         for (int i = 0; i < result.Length; i++)
         {
           // replace values from DOC_DESC.XML
-          // VALUE:TEXT_LENGTH,START_POS;
+          // VALUE:START_POS,TEXT_LENGTH;
           regex = new Regex(@"\{([a-z,A-Z0-9:-_\.;~]+)\}");
           matchCollection = regex.Matches(result[i]);
           foreach (Match match in matchCollection)
@@ -1509,7 +1513,7 @@ namespace eDownloadManager
 
               if (ini > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
@@ -1521,7 +1525,7 @@ namespace eDownloadManager
               if (m_dictElements.ContainsKey(sElement))
               {
                 if (iLength == -1 )
-                  iLength = m_dictElements[sElement].Length;
+                  iLength = m_dictElements[sElement].Length - iStart;
 
                 result[i] = result[i].Replace(match.Groups[0].Value, m_dictElements[sElement].Substring(iStart, iLength));
               }
@@ -1543,7 +1547,7 @@ namespace eDownloadManager
                   if (node.Attributes["Name"].Value.Equals(sElement, StringComparison.InvariantCultureIgnoreCase))
                   {
                     if (iLength == -1)
-                      iLength = m_dictElements[sElement].Length;
+                      iLength = m_dictElements[sElement].Length - iStart;
                     result[i] = result[i].Replace(match.Groups[0].Value, m_dictElements[sElement].Substring(iStart, iLength));
                     break;
                   }
@@ -1560,7 +1564,7 @@ namespace eDownloadManager
                 ini = sElement.IndexOf('~');
               if (ini > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
@@ -1571,9 +1575,9 @@ namespace eDownloadManager
               if (sContent != null)
               {
                 if (iLength == -1)
-                  iLength = sContent.Length;
+                  iLength = sContent.Length - iStart;
 
-                result[i] = result[i].Replace(match.Groups[0].Value, sContent);
+                result[i] = result[i].Replace(match.Groups[0].Value, sContent.Substring(iStart, iLength));
               }
             }
             else
@@ -1586,7 +1590,7 @@ namespace eDownloadManager
                 ini = sElement.IndexOf('~');
               if (ini > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
@@ -1607,10 +1611,10 @@ namespace eDownloadManager
                   sContent = DateTime.Now.ToString("yyyy-MM-dd");
                   break;
                 case "Time":
-                  sContent = DateTime.Now.ToString("hh.mm.ss");
+                  sContent = DateTime.Now.ToString("HH.mm.ss");
                   break;
                 case "DateTime":
-                  sContent = DateTime.Now.ToString("yyyy-MM-dd_hh.mm.ss");
+                  sContent = DateTime.Now.ToString("yyyy-MM-dd_HH.mm.ss");
                   break;
                 default:
                   sContent = rm.GetString(match.Groups[1].Value, m_cultureInfoDescription);
@@ -1620,9 +1624,9 @@ namespace eDownloadManager
               if (sContent != null)
               {
                 if (iLength == -1)
-                  iLength = sContent.Length;
+                  iLength = sContent.Length - iStart;
 
-                result[i] = result[i].Replace(match.Groups[0].Value, sContent);
+                result[i] = result[i].Replace(match.Groups[0].Value, sContent.Substring(iStart, iLength));
               }
             }
           }
@@ -1666,16 +1670,17 @@ namespace eDownloadManager
       try
       {
         // Rename target file because is already used by another package
-        string sNameFormat = "{0} {1}.{2}"; // File name - Version - extension
+        string sNameFormat = "{0} {1}"; // File name - Version (the extension follows any counter)
         string sName = Path.GetFileNameWithoutExtension(m_sTargetFile).TrimEnd(".".ToCharArray()); //without dots, if exist
-        string sFileName = string.Format(sNameFormat, sName, m_sVersion, Path.GetExtension(m_sTargetFile).TrimStart(".".ToCharArray()));
+        string sExtension = Path.GetExtension(m_sTargetFile);
+        string sFileName = string.Format(sNameFormat, sName, m_sVersion);
 
         //if a path to file is not unique, then add a numbering with incremental digits to the version of the file
         int iCount = 0;
         int iFirstBracket;
         do
         {
-          m_sTargetFile = Path.Combine(Path.GetDirectoryName(m_sTargetFile), sFileName);
+          m_sTargetFile = Path.Combine(Path.GetDirectoryName(m_sTargetFile), sFileName + sExtension);
           iFirstBracket = sFileName.LastIndexOf("(");
           if (iFirstBracket > 0)
           {

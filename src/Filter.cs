@@ -19,7 +19,7 @@ namespace eDownloadManager
                 {
                     m_Filter[key].Add(tokens[1]);
                 }
-                else
+                else if (!m_Filter.ContainsKey(key))
                 {
                     StringCollection value = new StringCollection();
                     if (tokens.Length > 1)

@@ -266,7 +266,7 @@ namespace eDownloadManager
 			else
 			{
 				ProcessEx pEx = new ProcessEx();
-				if (pEx.Parent.ProcessName.Equals("quadato", StringComparison.InvariantCultureIgnoreCase))
+				if (pEx.Parent != null && pEx.Parent.ProcessName.Equals("quadato", StringComparison.InvariantCultureIgnoreCase))
 					m_quadatoDownloadList.ProductFilter = "quadato";
 			}
 
@@ -413,7 +413,7 @@ namespace eDownloadManager
 		/// <param name="e"></param>
 		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			m_bErrorsOccured = m_currentDownloadList.Errors || m_quadatoDownloadList.Errors;
+			m_bErrorsOccured = e.Error != null || m_currentDownloadList.Errors || m_quadatoDownloadList.Errors;
 
 			m_lLog.WriteLogging(String.Format("Items online: {0}", m_quadatoDownloadList.Items.Count), Logging.MessageType.Message, Logging.MessageLevel.Normal);
 			m_lLog.WriteLogging(String.Format("Items listed: {0}", m_currentDownloadList.Items.Count), Logging.MessageType.Message, Logging.MessageLevel.Normal);
@@ -529,6 +529,7 @@ namespace eDownloadManager
 			catch (Exception ex)
 			{
 				m_lLog.WriteLogging("Worker Thread exception" + ex.Message + " " + ex.StackTrace, Logging.MessageType.Error, Logging.MessageLevel.Details);
+				throw;
 			}
 		}
 
@@ -596,7 +597,7 @@ namespace eDownloadManager
 
 			string ctrlName = String.Empty;
 
-			if (e.OldFocus.GetType().Equals(typeof(Control)))
+			if (e.OldFocus is Control)
 				ctrlName = ((Control)e.OldFocus).Name;
 
 			switch (ctrlName)
@@ -686,10 +687,12 @@ namespace eDownloadManager
 			switch (e.Key)
 			{
 				case Key.F12:
+					if (dItem == null)
+						break;
 					MessageBox.Show(String.Format("FullPath: {0}\nTarget: {1}\n{2}", dItem.FullPath, dItem.TargetFile, dItem.DescriptionFile), this.Title, MessageBoxButton.OK, MessageBoxImage.Information);
 					break;
 				case Key.Oem5:
-					if (!e.KeyStates.Equals(KeyStates.Toggled))
+					if (dItem == null || !e.KeyStates.Equals(KeyStates.Toggled))
 						break;
 
 					sFilename = System.IO.Path.ChangeExtension(dItem.TargetFile, ".xml");
@@ -697,9 +700,8 @@ namespace eDownloadManager
 					{
 						if (!System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(sFilename)))
 							System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(sFilename));
-						objFile = new System.IO.StreamWriter(sFilename, false, System.Text.Encoding.UTF8);
-						objFile.Write(dItem.DescriptionFile);
-						objFile.Close();
+						using (objFile = new System.IO.StreamWriter(sFilename, false, System.Text.Encoding.UTF8))
+							objFile.Write(dItem.DescriptionFile);
 
 						if (sFilename.IndexOf(" ") > -1)
 							sFilename = String.Format("\"{0}\"", sFilename);
@@ -1240,7 +1242,7 @@ namespace eDownloadManager
 				if (this.DownloadLocalRadioButton.IsChecked != null && (bool)this.DownloadLocalRadioButton.IsChecked)
 				{
 					if (s_DownloadFolder.Equals(String.Empty) || 
-						(System.IO.File.Exists(s_DownloadFolder) &&
+						(System.IO.Directory.Exists(s_DownloadFolder) &&
 						(this.m_currentDownloadList.Items.Count == 0 ||
 						!System.IO.Path.GetDirectoryName(this.m_currentDownloadList.Items[0].TargetFile).Equals(s_DownloadFolder))))
 					{
@@ -1281,7 +1283,7 @@ namespace eDownloadManager
 				if (this.NoDownloadRadioButton.IsChecked != null && (bool)this.NoDownloadRadioButton.IsChecked)
 				{
 					if (s_InstallFolder.Equals(String.Empty) ||
-						(System.IO.File.Exists(s_InstallFolder) &&
+						(System.IO.Directory.Exists(s_InstallFolder) &&
 						(this.m_currentDownloadList.Items.Count == 0 ||
 						!System.IO.Path.GetDirectoryName(this.m_currentDownloadList.Items[0].FullPath).Equals(s_InstallFolder))))
 					{
@@ -1811,7 +1813,7 @@ namespace eDownloadManager
 						}
 					}
 					for (int i = 0; i < Properties.Settings.Default.VersionFilter.Count; i++)
-						if (sVersionToCheck.IndexOf(Properties.Settings.Default.VersionFilter[i]) == -1)
+						if (sVersionToCheck.IndexOf(Properties.Settings.Default.VersionFilter[i]) > -1)
 							bInList = true;
 
 					if (!bInList)

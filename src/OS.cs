@@ -100,7 +100,7 @@ namespace eDownloadManager
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("Version String: {0}\r\n", Version);
             sb.AppendFormat("Service Pack: {0}\r\n", !String.IsNullOrEmpty(Environment.OSVersion.ServicePack) ? Environment.OSVersion.ServicePack : "none");
-            sb.AppendFormat("Version: {0}.{1}.{2}.{3}.{4}.{5}\r\n", Environment.OSVersion.Version.Major, Environment.OSVersion.Version.MajorRevision, Environment.OSVersion.Version.Minor, Environment.OSVersion.Version.MinorRevision, Environment.OSVersion.Version.Build, Environment.OSVersion.Version.Revision);
+            sb.AppendFormat("Version: {0}.{1}.{2}.{3}.{4}.{5}\r\n", Environment.OSVersion.Version.Major, Environment.OSVersion.Version.Minor, Environment.OSVersion.Version.Build, Environment.OSVersion.Version.Revision, Environment.OSVersion.Version.MajorRevision, Environment.OSVersion.Version.MinorRevision);
             sb.AppendFormat("ProcessorArchitecture: {0}\r\n", ProcessorArchitecture);
             sb.AppendFormat("NumberOfProcessors: {0}\r\n", NumberOfProcessors);
             sb.AppendFormat("CurrentlyUsedAssemblies:\r\n{0}",CurrentlyUsedAssemblies);

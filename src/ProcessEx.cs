@@ -16,11 +16,20 @@ namespace eDownloadManager
             ManagementObjectSearcher mos = new ManagementObjectSearcher("root\\CIMV2", queryStr);
             ManagementObjectCollection resultMocs = mos.Get();
 
+            m_parentProcess = null;
             var moEnumerator = resultMocs.GetEnumerator();
-            moEnumerator.MoveNext();
+            if (!moEnumerator.MoveNext())
+                return;
             ManagementBaseObject currentMbo = moEnumerator.Current;
             UInt32 parentProcessId = (UInt32)currentMbo["ParentProcessId"];
-            m_parentProcess = Process.GetProcessById((int)parentProcessId);
+            try
+            {
+                m_parentProcess = Process.GetProcessById((int)parentProcessId);
+            }
+            catch (ArgumentException)
+            {
+                // the parent process has exited
+            }
         }
 
         private string m_lastError = String.Empty;

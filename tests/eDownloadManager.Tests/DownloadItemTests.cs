@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
@@ -25,6 +26,14 @@ namespace eDownloadManager.Tests
             Assert.Equal("x64", dItem.TargetSystem);
             // a download-mode item shows its download status
             Assert.Equal("Not downloaded", dItem.Status);
+
+            // an Info named twice, or a version of two parts, still makes the package
+            string sDescription = Path.Combine(Packages.Folder, "Platform.xml");
+            string sContent = File.ReadAllText(sDescription);
+            DownloadItem dTwice = Packages.Item(sDescription, sContent.Replace("</Package>", "<Info Name=\"LanguageId\">1033</Info></Package>"), sTarget, DownloadItemActions.DOWNLOAD);
+            Assert.Equal(dItem.FullPath, dTwice.FullPath);
+            DownloadItem dShort = Packages.Item(sDescription, sContent.Replace("2.6.3009.0", "2.6"), sTarget, DownloadItemActions.DOWNLOAD);
+            Assert.Equal("2.6", dShort.Version);
         }
 
         [Fact]
@@ -46,6 +55,11 @@ namespace eDownloadManager.Tests
             Assert.Equal("Downloaded", dItem.Status);
             Assert.Equal(DownloadItemActions.NONE, dItem.Actions);
             Assert.Equal(new System.Uri(sTargetFile), dItem.URI);
+
+            // a description without checksum is checked by size alone
+            string sDescription = Path.Combine(Packages.Folder, "Platform.xml");
+            string sNoCheckSum = File.ReadAllText(sDescription).Replace(dItem.Checksum, string.Empty);
+            Assert.True(Packages.Item(sDescription, sNoCheckSum, sTarget, DownloadItemActions.DOWNLOAD).IsDownloaded);
         }
 
         [Fact]
@@ -135,6 +149,25 @@ namespace eDownloadManager.Tests
 
             Assert.Equal(Path.Combine(sTarget, "PlatformHotfix 2.6.3009.1.msp"), dItem.TargetFile);
             Assert.Equal(new[] { "msiexec", string.Format("/p \"{0}\\PlatformHotfix 2.6.3009.1.msp\" /qb", sTarget) }, dItem.InstallationCall);
+
+            // the versioned name is taken too: the count goes before the extension
+            DownloadItem dSecond = Packages.FromFolder("PlatformHotfix", sTarget, DownloadItemActions.DOWNLOAD);
+            File.WriteAllText(dItem.TargetFile, "another package");
+            Assert.True(dSecond.RenameTargetFile());
+            Assert.Equal(Path.Combine(sTarget, "PlatformHotfix 2.6.3009.1 (1).msp"), dSecond.TargetFile);
+        }
+
+        [Fact]
+        public void VariablesOfADescriptionAreCut()
+        {
+            // {name:start,length} or {name~start,length}; without a length the rest
+            DownloadItem dItem = Packages.FromFolder("Platform", Packages.NewTargetFolder(), DownloadItemActions.DOWNLOAD);
+            Environment.SetEnvironmentVariable("EDM_SAMPLE", "eDownloadManager");
+
+            Assert.Equal("Plat", dItem.InterpreteDescription("{xml:ProductName:8,4}"));
+            Assert.Equal("Platform", dItem.InterpreteDescription("{xml:ProductName:8}"));
+            Assert.Equal("Download", dItem.InterpreteDescription("{env:EDM_SAMPLE~1,8}"));
+            Assert.Equal(DateTime.Now.ToString("yyyy"), dItem.InterpreteDescription("{Date:0,4}"));
         }
     }
 }
