@@ -82,12 +82,12 @@ namespace eDownloadManager
     private Logging m_lLog;                                                                                     // protocol
 
     /// <summary>
-    /// Action to process with this item
+    /// the parents actions for this item (select one of the global actions)
     /// </summary>
     private DownloadItemActions m_iParentActions;
     
     /// <summary>
-    /// the parents actions for this item (select one of the global actions)
+    /// Action to process with this item
     /// </summary>
     private DownloadItemActions m_iActions;
 
@@ -341,8 +341,8 @@ namespace eDownloadManager
 
           if (index != -1)
           {
-            string monikers = m_sInternalId.Substring(0, index);
-            if (monikers == "30")
+            string sCategory = m_sInternalId.Substring(0, index);
+            if (sCategory == "30")
             {
               // Package is a language package
               this.m_bLanguagePackage = true;
@@ -927,9 +927,9 @@ namespace eDownloadManager
         default:
           if (bCheckDirect)
           {
-            bool b = false;
-            Tools.Instance.CheckInstalledProducts(ref b, m_sProductCode, Version);
-            return b;
+            bool bInstalled = false;
+            Tools.Instance.CheckInstalledProducts(ref bInstalled, m_sProductCode, Version);
+            return bInstalled;
           }
           return Tools.Instance.InstalledProducts.Any(s => s.Equals(string.Format("{0}|{1}", m_sProductCode, Version), StringComparison.OrdinalIgnoreCase));
       }
@@ -1507,18 +1507,18 @@ namespace eDownloadManager
               string sElement = match.Groups[1].Value.Substring(4);
               int iStart = 0;
               int iLength = -1;
-              int ini = sElement.IndexOf(':');
-              if (ini < 0)
-                ini = sElement.IndexOf('~');
+              int iSeparator = sElement.IndexOf(':');
+              if (iSeparator < 0)
+                iSeparator = sElement.IndexOf('~');
 
-              if (ini > 0)
+              if (iSeparator > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(iSeparator + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
                   int.TryParse(arrayDescInfo[1], out iLength);
-                sElement = sElement.Substring(0, ini);
+                sElement = sElement.Substring(0, iSeparator);
               }     
               
               // check if element already in dictionary
@@ -1559,17 +1559,17 @@ namespace eDownloadManager
               string sElement = match.Groups[1].Value.Substring(4);
               int iStart = 0;
               int iLength = -1 ;
-              int ini = sElement.IndexOf(':');
-              if (ini < 0)
-                ini = sElement.IndexOf('~');
-              if (ini > 0)
+              int iSeparator = sElement.IndexOf(':');
+              if (iSeparator < 0)
+                iSeparator = sElement.IndexOf('~');
+              if (iSeparator > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(iSeparator + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
                   int.TryParse(arrayDescInfo[1], out iLength);
-                sElement = sElement.Substring(0, ini);
+                sElement = sElement.Substring(0, iSeparator);
               }
               string sContent = Environment.GetEnvironmentVariable(sElement);
               if (sContent != null)
@@ -1585,17 +1585,17 @@ namespace eDownloadManager
               string sElement = match.Groups[1].Value;
               int iStart = 0;
               int iLength = -1;
-              int ini = sElement.IndexOf(':');
-              if (ini < 0)
-                ini = sElement.IndexOf('~');
-              if (ini > 0)
+              int iSeparator = sElement.IndexOf(':');
+              if (iSeparator < 0)
+                iSeparator = sElement.IndexOf('~');
+              if (iSeparator > 0)
               {
-                string[] arrayDescInfo = sElement.Substring(ini + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] arrayDescInfo = sElement.Substring(iSeparator + 1).Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                 if (arrayDescInfo.Length > 0)
                   int.TryParse(arrayDescInfo[0], out iStart);
                 if (arrayDescInfo.Length > 1)
                   int.TryParse(arrayDescInfo[1], out iLength);
-                sElement = sElement.Substring(0, ini);
+                sElement = sElement.Substring(0, iSeparator);
               }
 
               string sContent = string.Empty;
@@ -1677,14 +1677,14 @@ namespace eDownloadManager
 
         //if a path to file is not unique, then add a numbering with incremental digits to the version of the file
         int iCount = 0;
-        int iFirstBracket;
+        int iLastBracket;
         do
         {
           m_sTargetFile = Path.Combine(Path.GetDirectoryName(m_sTargetFile), sFileName + sExtension);
-          iFirstBracket = sFileName.LastIndexOf("(");
-          if (iFirstBracket > 0)
+          iLastBracket = sFileName.LastIndexOf("(");
+          if (iLastBracket > 0)
           {
-            sFileName = string.Format("{0}({1})", sFileName.Substring(0, iFirstBracket), ++iCount);
+            sFileName = string.Format("{0}({1})", sFileName.Substring(0, iLastBracket), ++iCount);
           }
           else
           {

@@ -49,7 +49,7 @@ namespace eDownloadManager
 
 		public string m_sTargetSystem = String.Empty;
 		public Dictionary<string, string> m_commandlineArgs = new Dictionary<string, string>();
-		private List<InstalledLanguage> m_installedLangueges = null;
+		private List<InstalledLanguage> m_installedLanguages = null;
 		public List<InstalledPlatform> m_installedPlatforms = null;
 
 		/// <summary>
@@ -99,12 +99,12 @@ namespace eDownloadManager
 		/// <param name="commandlineArgs">a dictionary filled with the commandline arguments keys without '/' chars in upper/lower</param>
 		public MainWindow(
 			Dictionary<string, string> commandlineArgs,
-			List<InstalledLanguage> installedLanguage,
+			List<InstalledLanguage> installedLanguages,
 			List<InstalledPlatform> installedPlatforms,
-			Logging Protocol)
+			Logging protocol)
 		{
-			m_lLog = Protocol;
-			m_installedLangueges = installedLanguage;
+			m_lLog = protocol;
+			m_installedLanguages = installedLanguages;
 			m_installedPlatforms = installedPlatforms;
 
 			m_commandlineArgs = commandlineArgs;
@@ -801,30 +801,30 @@ namespace eDownloadManager
 		/// <param name="diLang">download item to check</param>
 		public bool IsLanguageToInstall(DownloadItem diLang)
 		{
-			bool b = false;
-			string s;
+			bool bToInstall = false;
+			string sMainVersion;
 			
-			if (m_installedLangueges == null)
-				return b;
+			if (m_installedLanguages == null)
+				return bToInstall;
 			
-			s = null;
+			sMainVersion = null;
 			String[] version = diLang.Version.Split('.');
 
 			if (version.Length > 2)
 			{
-				s = String.Format("{0}.{1}.{2}", version[0], version[1], version[2]);
+				sMainVersion = String.Format("{0}.{1}.{2}", version[0], version[1], version[2]);
 
-				foreach (InstalledLanguage l in m_installedLangueges)
+				foreach (InstalledLanguage installed in m_installedLanguages)
 				{
-					if (s == l.m_sVersion && diLang.LanguageID == l.m_sLanguageId)
+					if (sMainVersion == installed.m_sVersion && diLang.LanguageID == installed.m_sLanguageId)
 					{
-						b = true;
+						bToInstall = true;
 						break;
 					}
 				}
 			}
 			
-			return b;
+			return bToInstall;
 		}
 
 		#endregion // public
@@ -867,16 +867,16 @@ namespace eDownloadManager
 
 		private void internalSetCurrentStepFromThread(double dValueOfCurrentStep, DownloadItem diCurrent, Dictionary<String, object> dictChanges)
 		{
-			double a = Math.Floor(this.progressinfo.ProgressValue);
+			double dNewValue = Math.Floor(this.progressinfo.ProgressValue);
 
-			a += dValueOfCurrentStep;
+			dNewValue += dValueOfCurrentStep;
 
-			if (a > this.progressinfo.ProgressValue)
+			if (dNewValue > this.progressinfo.ProgressValue)
 			{
 				if (this.ActionProgress.Visibility != Visibility.Visible)
 					this.ActionProgress.Visibility = Visibility.Visible;
 
-				this.progressinfo.ProgressValue = a;
+				this.progressinfo.ProgressValue = dNewValue;
 
 				if (diCurrent != null)
 				{
@@ -1494,7 +1494,7 @@ namespace eDownloadManager
 			this.m_lLog.WriteLogging(String.Format("Progress with {0} initialized!", progressinfo.ProgressMaximum), Logging.MessageType.Message, Logging.MessageLevel.Normal);
 		}
 				 
-		private void UpdateActionProgress(DownloadItemActions Action, double ValueToAdd)
+		private void UpdateActionProgress(DownloadItemActions action, double ValueToAdd)
 		{
 			double newValue = 0;
 			Dictionary<string, DownloadItem> itemsToInstall;
@@ -1551,7 +1551,7 @@ namespace eDownloadManager
 				case DownloadItemActions.DOWNLOAD_INSTALL:
 					if (ValueToAdd == 0)
 					{
-						if (Action == DownloadItemActions.INSTALL)
+						if (action == DownloadItemActions.INSTALL)
 							this.NumberOfComponentsTextBlock.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)delegate()
 							{
 								this.NumberOfComponentsTextBlock.Text = rm.GetString("IDS_BEGININSTALL", m_cultureInfo);
@@ -1572,7 +1572,7 @@ namespace eDownloadManager
 							break;
 						}
 
-					if (Action == DownloadItemActions.DOWNLOAD)
+					if (action == DownloadItemActions.DOWNLOAD)
 					{
 						newValue = (maxValue - itemsToDownload.Count) + 1;
 
@@ -1830,15 +1830,15 @@ namespace eDownloadManager
 		{
 			StringCollection sVersionFilter = Products.GetInstalledInfos();
 			string sTargetSystem = string.Empty;
-			string[] dummy;
+			string[] saVersion;
 
 			foreach (String sVersionToCheck in sVersionFilter)
 			{
-				dummy = sVersionToCheck.Split('|');
+				saVersion = sVersionToCheck.Split('|');
 
-				if (dummy.Length > 1 && sTargetSystem.Equals(String.Empty))
-					sTargetSystem = dummy[1];
-				else if (!sTargetSystem.Equals(dummy[1]))
+				if (saVersion.Length > 1 && sTargetSystem.Equals(String.Empty))
+					sTargetSystem = saVersion[1];
+				else if (!sTargetSystem.Equals(saVersion[1]))
 				{
 					sTargetSystem = String.Empty;
 					break;
