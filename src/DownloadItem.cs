@@ -831,7 +831,7 @@ namespace eDownloadManager
           return " - ";
 
         string sInstalled = Products.Installed(m_sName, m_sTargetSystem);
-        if (sInstalled.StartsWith(string.Format("{0}|{1}", "{00000000-0000-0000-0000-000000000000}", "0.0.0.0")))
+        if (sInstalled.StartsWith(Products.NO_PRODUCT))
         {
           sInstalled = Products.InstalledProductCode(m_sProductCode);
           //try to match aginst productcode to handle downgrades
@@ -850,7 +850,7 @@ namespace eDownloadManager
           }
         }
         // the first part is the guid and the second the version
-        string[] sArray = sInstalled.Split("|".ToCharArray()[0]);
+        string[] sArray = sInstalled.Split('|');
         if (sArray.Length < 1)
         {
           Logging.Instance.WriteLogging("No version information found!", Logging.MessageType.Warning, Logging.MessageLevel.Details);
@@ -1089,7 +1089,7 @@ namespace eDownloadManager
     {
       get
       {
-        m_iStatus = (int)Math.Round( (decimal) (m_iDownloadPercent + m_iInstallPercent) / new decimal(2));
+        m_iStatus = (int)Math.Round( (decimal) (m_iDownloadPercent + m_iInstallPercent) / 2m);
         return m_iStatus;
       }
     }

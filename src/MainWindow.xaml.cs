@@ -439,7 +439,7 @@ namespace eDownloadManager
 			{
 				if (e.Argument.GetType().Equals(typeof(DownloadItemActions)))
 				{
-					m_lLog.WriteLogging(String.Format("{0} ...", ((DownloadItemActions)e.Argument).ToString()), Logging.MessageType.Message, Logging.MessageLevel.Details);
+					m_lLog.WriteLogging(String.Format("{0} ...", e.Argument), Logging.MessageType.Message, Logging.MessageLevel.Details);
 
 					switch ((DownloadItemActions)e.Argument)
 					{
@@ -480,16 +480,10 @@ namespace eDownloadManager
 
 							if (!InitLocal)
 							{
-								switch (currAction)
-								{
-									default:
-										if (InitDownload)
-											currAction = DownloadItemActions.DOWNLOAD;
-										else
-											currAction = DownloadItemActions.DOWNLOAD_INSTALL;
-
-										break;
-								}
+								if (InitDownload)
+									currAction = DownloadItemActions.DOWNLOAD;
+								else
+									currAction = DownloadItemActions.DOWNLOAD_INSTALL;
 								this.m_quadatoDownloadList.init(Properties.Settings.Default.QuadatoDownloadSource, DownloadHelper.GetDownloadFolder(), Properties.Settings.Default.VersionFilter, currAction, m_cultureInfo);
 							}
 							else
@@ -884,44 +878,26 @@ namespace eDownloadManager
 						this.m_currentDownloadList.Items.Add(diCurrent);
 					foreach (KeyValuePair<string, object> current in dictChanges)
 					{
-						string key;
-
-						if ((key = current.Key) != null)
+						switch (current.Key)
 						{
-							if (!(key == "Status"))
-							{
-								if (!(key == "IsSelected"))
-								{
-									if (!(key == "DownloadPercent"))
-									{
-										if (key == "InstallPercent")
-										{
-											diCurrent.InstallPercent = (int)current.Value;
-											continue;
-										}
-									}
-									else
-									{
-										diCurrent.DownloadPercent = (int)current.Value;
-										continue;
-									}
-								}
-								else
-								{
-									diCurrent.IsSelected = (bool)current.Value;
-									if (!diCurrent.IsSelected)
-										diCurrent.IsEnabled = true;
-
-									continue;
-								}
-							}
-							else
-							{
+							case "Status":
 								diCurrent.Status = (string)current.Value;
-								continue;
-							}
+								break;
+							case "IsSelected":
+								diCurrent.IsSelected = (bool)current.Value;
+								if (!diCurrent.IsSelected)
+									diCurrent.IsEnabled = true;
+								break;
+							case "DownloadPercent":
+								diCurrent.DownloadPercent = (int)current.Value;
+								break;
+							case "InstallPercent":
+								diCurrent.InstallPercent = (int)current.Value;
+								break;
+							default:
+								m_lLog.WriteLogging(String.Format("{0} is not implemented yet!", current.Key), Logging.MessageType.Error, Logging.MessageLevel.Normal);
+								break;
 						}
-						m_lLog.WriteLogging(String.Format("{0} is not implemented yet!", current.Key), Logging.MessageType.Error, Logging.MessageLevel.Normal);
 					}
 					this.ComponentListView.Items.Refresh();
 				}
@@ -1071,43 +1047,26 @@ namespace eDownloadManager
 				if (dCurrentItem == null)
 					break;
 
-				string key;
-				if ((key = current.Key) != null)
+				switch (current.Key)
 				{
-					if (!(key == "Status"))
-					{
-						if (!(key == "IsSelected"))
-						{
-							if (!(key == "DownloadPercent"))
-							{
-								if (key == "InstallPercent")
-								{
-									dCurrentItem.InstallPercent = (int)current.Value;
-									continue;
-								}
-							}
-							else
-							{
-								dCurrentItem.DownloadPercent = (int)current.Value;
-								continue;
-							}
-						}
-						else
-						{
-							dCurrentItem.IsSelected = (bool)current.Value;
-							if (!dCurrentItem.IsSelected)
-								dCurrentItem.IsEnabled = true;
-
-							continue;
-						}
-					}
-					else
-					{
+					case "Status":
 						dCurrentItem.Status = (string)current.Value;
-						continue;
-					}
+						break;
+					case "IsSelected":
+						dCurrentItem.IsSelected = (bool)current.Value;
+						if (!dCurrentItem.IsSelected)
+							dCurrentItem.IsEnabled = true;
+						break;
+					case "DownloadPercent":
+						dCurrentItem.DownloadPercent = (int)current.Value;
+						break;
+					case "InstallPercent":
+						dCurrentItem.InstallPercent = (int)current.Value;
+						break;
+					default:
+						m_lLog.WriteLogging(String.Format("{0} is not implemented yet!", current.Key), Logging.MessageType.Error, Logging.MessageLevel.Normal);
+						break;
 				}
-				m_lLog.WriteLogging(String.Format("{0} is not implemented yet!", current.Key), Logging.MessageType.Error, Logging.MessageLevel.Normal);
 			}
 			this.ComponentListView.Items.Refresh();
 		}
@@ -1339,8 +1298,7 @@ namespace eDownloadManager
 		{
 			Mouse.OverrideCursor = Cursors.Wait;
 
-			if (this.NoDownloadRadioButton.IsChecked != null ?
-			    (bool)this.NoDownloadRadioButton.IsChecked : false)
+			if (this.NoDownloadRadioButton.IsChecked == true)
 			{
 				m_lLog.WriteLogging(String.Format("Option switched to {0}", DownloadItemActions.INSTALL.ToString()), Logging.MessageType.Message, Logging.MessageLevel.Details);
 
@@ -1372,8 +1330,7 @@ namespace eDownloadManager
 
 				Mouse.OverrideCursor = null;
 			}
-			else if (this.DirectDownloadAndInstallRadioButton.IsChecked != null ?
-			         (bool)this.DirectDownloadAndInstallRadioButton.IsChecked : false)
+			else if (this.DirectDownloadAndInstallRadioButton.IsChecked == true)
 			{
 				m_lLog.WriteLogging(String.Format("Option switched to {0}", DownloadItemActions.DOWNLOAD_INSTALL.ToString()), Logging.MessageType.Message, Logging.MessageLevel.Details);
 
@@ -1565,13 +1522,6 @@ namespace eDownloadManager
 
 					maxValue = progressinfo.ProgressMaximum / 2;
 
-					foreach (KeyValuePair<string, DownloadItem> item in itemsToInstall)
-						if (item.Value.DownloadPercent < 100)
-						{
-							DownloadItem tmpVal = item.Value;
-							break;
-						}
-
 					if (action == DownloadItemActions.DOWNLOAD)
 					{
 						newValue = (maxValue - itemsToDownload.Count) + 1;
@@ -1728,7 +1678,7 @@ namespace eDownloadManager
 
 		private void SetStatusText()
 		{
-			SetStatusText((!(ComponentListView.Items.Count < 1) || (NoDownloadRadioButton.IsChecked != null && (bool)NoDownloadRadioButton.IsChecked)));
+			SetStatusText(ComponentListView.Items.Count > 0 || NoDownloadRadioButton.IsChecked == true);
 		}
 
 		private void SetStatusText(bool bResult)

@@ -14,7 +14,7 @@ namespace eDownloadManager
 
         private const string UNINSTALL_KEY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
         private const string UNINSTALL_KEY_WIN32 = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
-        private const string NO_PRODUCT = "{00000000-0000-0000-0000-000000000000}|0.0.0.0";
+        internal const string NO_PRODUCT = "{00000000-0000-0000-0000-000000000000}|0.0.0.0";
 
         /// <summary>
         /// one installed product
